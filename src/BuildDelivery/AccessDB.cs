@@ -45,7 +45,7 @@ namespace BuildDelivery
             if (app != null)
             {
                 app.Quit(AcQuitOption.acQuitSaveAll);
-                Marshal.ReleaseComObject(app);
+                if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
             } 
             else app = null;
             
@@ -99,7 +99,7 @@ namespace BuildDelivery
         /// </summary>
         public static Application OpenAccessApplication()
         {
-            app = (Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("73A4C9C1-D68D-11D0-98BF-00A0C90DC8D9")));
+            app = new Application();
             app.Visible = false;
             return app;
         }

@@ -33,8 +33,8 @@ namespace BuildDelivery
             }
             else
             {
-                DatabaseDir  = new System.IO.FileInfo(@"..\").Directory.FullName + @"\MSAccess\";
-                DeliveryDir = new System.IO.FileInfo(@"..\").Directory.FullName + @"\Deliveries";
+                DatabaseDir  = new System.IO.FileInfo(@"../").Directory.FullName + @"/MSAccess/";
+                DeliveryDir = new System.IO.FileInfo(@"../").Directory.FullName + @"/Deliveries";
                 DeliveryVersion = args[0];
                 if (!DeliveryVersion.Contains('.'))
                 {
@@ -43,8 +43,8 @@ namespace BuildDelivery
                 else
                 {
                     Console.WriteLine("Copy files...");
-                    string FEPath = DeliveryDir + @"\" + DeliveryVersion + @"\elkatoDaten.mdb";
-                    string BEPath = DeliveryDir + @"\" + DeliveryVersion + @"\elkatoAbrechnung.mdb";
+                    string FEPath = DeliveryDir + @"/" + DeliveryVersion + @"/elkatoDaten.mdb";
+                    string BEPath = DeliveryDir + @"/" + DeliveryVersion + @"/elkatoAbrechnung.mdb";
                     CopyFile(@"elkato.ini");
                     CopyFile(@"GNU GENERAL PUBLIC LICENSE.pdf");
                     CopyFile(@"elkatoAbrechnung.mdb");
@@ -93,26 +93,26 @@ namespace BuildDelivery
                             // Entwicklungsversion erstellen
                             // Kopiere mdb-Dateien und File Dependencies in die Entwicklungsversion
                             Console.WriteLine("Create second copy...");
-                            Utility.DirectoryCopy(DeliveryDir + @"\" + DeliveryVersion, DeliveryDir + @"\" + DeliveryVersion + @"_Entwickler", true);
+                            Utility.DirectoryCopy(DeliveryDir + @"/" + DeliveryVersion, DeliveryDir + @"/" + DeliveryVersion + @"_Entwickler", true);
                             // Lösche temporäre mdbs
                             File.Delete(FEPath);
                             File.Delete(BEPath);
                             // Lösche mde's
-                            File.Delete(DeliveryDir + @"\" + DeliveryVersion + @"_Entwickler\elkatoDaten.mde");
-                            File.Delete(DeliveryDir + @"\" + DeliveryVersion + @"_Entwickler\elkatoAbrechnung.mde");
+                            File.Delete(DeliveryDir + @"/" + DeliveryVersion + @"_Entwickler/elkatoDaten.mde");
+                            File.Delete(DeliveryDir + @"/" + DeliveryVersion + @"_Entwickler/elkatoAbrechnung.mde");
 
                             Console.WriteLine("Zip files...");
                             ZIP();
 
                             Console.WriteLine("Create installation package...");
-                            string DirPack = DeliveryDir + @"\" + DeliveryVersion + @"_Installer";
+                            string DirPack = DeliveryDir + @"/" + DeliveryVersion + @"_Installer";
                             string AdeProject;
 
-                            AdeProject = @"D:\CYNETOR\CodePlex\MSAccess\elkatoAbrechnung.adepsws";
+                            AdeProject = DatabaseDir + "elkatoAbrechnung.adepsws";
                             CreatePackage(DirPack, AdeProject);
 
                             Console.WriteLine("Zip installation package...");
-                            ZipDir(DirPack, DeliveryDir + @"\elkatoAbrechnung" + DeliveryVersion + @"_Installer.zip");
+                            ZipDir(DirPack, DeliveryDir + @"/elkatoAbrechnung" + DeliveryVersion + @"_Installer.zip");
                             Console.WriteLine("Finished!");
                             Thread.Sleep(1000);
                         }
@@ -157,15 +157,15 @@ namespace BuildDelivery
         {
             // Erstelle .zip:
 
-            string FolderPath = DeliveryDir + @"\" + DeliveryVersion;
-            FileInfo folder = new FileInfo(DeliveryDir + @"\elkatoAbrechnung" + DeliveryVersion + @".zip");
+            string FolderPath = DeliveryDir + @"/" + DeliveryVersion;
+            FileInfo folder = new FileInfo(DeliveryDir + @"/elkatoAbrechnung" + DeliveryVersion + @".zip");
             if (folder.Exists) folder.Delete();
             ZipFile.CreateFromDirectory(FolderPath, folder.FullName);
 
             // Erstelle Entwickler .zip:
 
-            FolderPath = DeliveryDir + @"\" + DeliveryVersion + @"_Entwickler";
-            folder = new FileInfo(DeliveryDir + @"\elkatoAbrechnung" + DeliveryVersion + @"_Entwickler.zip");
+            FolderPath = DeliveryDir + @"/" + DeliveryVersion + @"_Entwickler";
+            folder = new FileInfo(DeliveryDir + @"/elkatoAbrechnung" + DeliveryVersion + @"_Entwickler.zip");
             if (folder.Exists) folder.Delete();
             ZipFile.CreateFromDirectory(FolderPath, folder.FullName);
         }
@@ -177,7 +177,7 @@ namespace BuildDelivery
 
         private static void CopyFile(string Path, string NameFrom)
         {
-            string strTargetDir_ = DeliveryDir + @"\" + DeliveryVersion + @"\";
+            string strTargetDir_ = DeliveryDir + @"/" + DeliveryVersion + @"/";
             // sicherstellen, dass Ordner vorhanden ist
             if (!Directory.Exists(strTargetDir_)) Directory.CreateDirectory(strTargetDir_);
 
@@ -208,7 +208,7 @@ namespace BuildDelivery
         private static void RunAccessFunction(string DBPath, string FunctionName)
         {
             // Öffne Frontend-Datei intern
-            Application app = (Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("73A4C9C1-D68D-11D0-98BF-00A0C90DC8D9")));
+            Application app = new Application();
             app.OpenCurrentDatabase(DBPath, false, null);
             // Starte Funktion
             app.Run(FunctionName);
