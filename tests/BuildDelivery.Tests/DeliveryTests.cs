@@ -77,6 +77,11 @@ namespace BuildDelivery.Tests
                 Assert.Contains("<DestinationFolder>" + DeliveryDir + "_Installer</DestinationFolder>", Settings.ReadToEnd());
             }
             Assert.False(File.Exists(Path.Combine(Root, "MSAccess", "elkatoAbrechnung.adepsws.tmp")));
+
+            // Zweiter Lauf derselben Version überschreibt die Entwicklerkopie
+            File.WriteAllText(Path.Combine(Root, "MSAccess", "logo.jpg"), "new logo");
+            Assert.Contains("Finished!", Run("5.0.8").Output);
+            Assert.Equal("new logo", File.ReadAllText(Path.Combine(DeliveryDir + "_Entwickler", "logo.jpg")));
         }
     }
 }
