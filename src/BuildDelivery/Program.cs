@@ -148,9 +148,9 @@ namespace BuildDelivery
 
         private static void ZipDir(string Dir, string TargetFilePath)
         {
-            FileInfo folder = new FileInfo(TargetFilePath);
-            if (folder.Exists) folder.Delete();
-            ZipFile.CreateFromDirectory(Dir, folder.FullName);
+            FileInfo zipFile = new FileInfo(TargetFilePath);
+            if (zipFile.Exists) zipFile.Delete();
+            ZipFile.CreateFromDirectory(Dir, zipFile.FullName);
         }
 
         private static void ZIP()
@@ -158,16 +158,16 @@ namespace BuildDelivery
             // Erstelle .zip:
 
             string FolderPath = DeliveryDir + @"/" + DeliveryVersion;
-            FileInfo folder = new FileInfo(DeliveryDir + @"/elkatoAbrechnung" + DeliveryVersion + @".zip");
-            if (folder.Exists) folder.Delete();
-            ZipFile.CreateFromDirectory(FolderPath, folder.FullName);
+            FileInfo zipFile = new FileInfo(DeliveryDir + @"/elkatoAbrechnung" + DeliveryVersion + @".zip");
+            if (zipFile.Exists) zipFile.Delete();
+            ZipFile.CreateFromDirectory(FolderPath, zipFile.FullName);
 
             // Erstelle Entwickler .zip:
 
             FolderPath = DeliveryDir + @"/" + DeliveryVersion + @"_Entwickler";
-            folder = new FileInfo(DeliveryDir + @"/elkatoAbrechnung" + DeliveryVersion + @"_Entwickler.zip");
-            if (folder.Exists) folder.Delete();
-            ZipFile.CreateFromDirectory(FolderPath, folder.FullName);
+            zipFile = new FileInfo(DeliveryDir + @"/elkatoAbrechnung" + DeliveryVersion + @"_Entwickler.zip");
+            if (zipFile.Exists) zipFile.Delete();
+            ZipFile.CreateFromDirectory(FolderPath, zipFile.FullName);
         }
 
         private static void CopyFile(string NameFrom)
