@@ -19,11 +19,11 @@ namespace BuildDelivery
             // Datenbankfehler beheben
             CompactAndRepair(mdbFile);
             // Datenbank als .mde speichern
-            FileInfo newMDBFile = MakeMDE(mdbFile);
+            FileInfo newMDEFile = MakeMDE(mdbFile);
             // Zugriff-App. schließen
             CloseAccessApplication();
 
-            return newMDBFile;
+            return newMDEFile;
         }
 
         /// <summary>
