@@ -43,8 +43,8 @@ namespace BuildDelivery
                 else
                 {
                     Console.WriteLine("Copy files...");
-                    string FEPath = DeliveryDir + @"/" + DeliveryVersion + @"/elkatoDaten.mdb";
-                    string BEPath = DeliveryDir + @"/" + DeliveryVersion + @"/elkatoAbrechnung.mdb";
+                    string BEPath = DeliveryDir + @"/" + DeliveryVersion + @"/elkatoDaten.mdb";
+                    string FEPath = DeliveryDir + @"/" + DeliveryVersion + @"/elkatoAbrechnung.mdb";
                     CopyFile(@"elkato.ini");
                     CopyFile(@"GNU GENERAL PUBLIC LICENSE.pdf");
                     CopyFile(@"elkatoAbrechnung.mdb");
@@ -55,35 +55,35 @@ namespace BuildDelivery
                     AccessDB.CloseAllAccessProcesses();
                     Application app = AccessDB.OpenAccessApplication();
                     // Datenbanken reparieren/komprimieren
-                    app.CompactRepair(FEPath, FEPath + ".tmp", false);
                     app.CompactRepair(BEPath, BEPath + ".tmp", false);
-                    File.Delete(FEPath);
+                    app.CompactRepair(FEPath, FEPath + ".tmp", false);
                     File.Delete(BEPath);
-                    File.Move(FEPath + ".tmp", FEPath);
+                    File.Delete(FEPath);
                     File.Move(BEPath + ".tmp", BEPath);
+                    File.Move(FEPath + ".tmp", FEPath);
                     // Version setzen
-                    app.OpenCurrentDatabase(BEPath, false, null);
+                    app.OpenCurrentDatabase(FEPath, false, null);
                     app.DoCmd.OpenForm("Main", AcFormView.acDesign, Missing.Value, Missing.Value, AcFormOpenDataMode.acFormPropertySettings, AcWindowMode.acWindowNormal);
                     app.Forms["Main"].Caption = "elkato Abrechnung " + DeliveryVersion;
                     AccessDB.CloseAccessApplicationSaveAll();
 
                     Console.WriteLine("Run AusliefernAuto...");
-                    RunAccessFunction(FEPath, "AusliefernAuto");
                     RunAccessFunction(BEPath, "AusliefernAuto");
+                    RunAccessFunction(FEPath, "AusliefernAuto");
 
                     Console.WriteLine("Compile to mde...");
-                    FileInfo NewFEFile = AccessDB.FullCompileToMDE(new FileInfo(FEPath));
-                    if (!NewFEFile.Exists)
+                    FileInfo NewBEFile = AccessDB.FullCompileToMDE(new FileInfo(BEPath));
+                    if (!NewBEFile.Exists)
                     {
-                        Console.WriteLine("Error occured! The file " + FEPath + " could not be compiled.");
+                        Console.WriteLine("Error occured! The file " + BEPath + " could not be compiled.");
                         AccessDB.CloseAccessApplicationSaveAll();
                     }
                     else
                     {
-                        FileInfo NewBEFile = AccessDB.FullCompileToMDE(new FileInfo(BEPath));
-                        if (!NewBEFile.Exists)
+                        FileInfo NewFEFile = AccessDB.FullCompileToMDE(new FileInfo(FEPath));
+                        if (!NewFEFile.Exists)
                         {
-                            Console.WriteLine("Error occured! The file " + BEPath + " could not be compiled.");
+                            Console.WriteLine("Error occured! The file " + FEPath + " could not be compiled.");
                             AccessDB.CloseAccessApplicationSaveAll();
                         }
                         else
@@ -95,8 +95,8 @@ namespace BuildDelivery
                             Console.WriteLine("Create second copy...");
                             Utility.DirectoryCopy(DeliveryDir + @"/" + DeliveryVersion, DeliveryDir + @"/" + DeliveryVersion + @"_Entwickler", true);
                             // Lösche temporäre mdbs
-                            File.Delete(FEPath);
                             File.Delete(BEPath);
+                            File.Delete(FEPath);
                             // Lösche mde's
                             File.Delete(DeliveryDir + @"/" + DeliveryVersion + @"_Entwickler/elkatoDaten.mde");
                             File.Delete(DeliveryDir + @"/" + DeliveryVersion + @"_Entwickler/elkatoAbrechnung.mde");
