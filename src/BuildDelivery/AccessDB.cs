@@ -20,7 +20,7 @@ namespace BuildDelivery
             CompactAndRepair(mdbFile);
             // Datenbank als .mde speichern
             FileInfo newMDEFile = MakeMDE(mdbFile);
-            // Zugriff-App. schließen
+            // Access-App. schließen
             CloseAccessApplication();
 
             return newMDEFile;
